@@ -43,7 +43,7 @@ namespace ShieldGeneratorCustomizer
 
         private void OnDestroy()
         {
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(ModGUID);
         }
     }
 
