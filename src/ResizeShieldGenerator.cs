@@ -496,10 +496,9 @@ namespace ShieldGeneratorCustomizer
                 // Do not trigger if menu is already open
                 if (ShieldConfigMenu.IsOpen)
                 {
-                    // Resetting here means that after the panel closes, the use key must be
-                    // released and held again before the panel can reopen.
+                    // Keeping _holdExecuted set here means that after the panel closes, the use key
+                    // must be released and held again before the panel can reopen.
                     _holdTimer = 0f;
-                    _holdExecuted = false;
                     return;
                 }
 
