@@ -56,7 +56,8 @@ while ((line = Console.ReadLine()) != null)
     else if (action == "unload" && words.Length == 1) Object.Destroy(loader);
     else
     {
-        Console.WriteLine(ShieldConfigMenu.IsOpen || row < 0 ? $"Unknown action: {line}" : "The panel is not open.");
+        bool panelAction = action is "slide" or "type" or "reset" or "save";
+        Console.WriteLine(panelAction && !ShieldConfigMenu.IsOpen ? "The panel is not open." : $"Unknown action: {line}");
         continue;
     }
     Show();
