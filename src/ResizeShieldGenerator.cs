@@ -397,7 +397,7 @@ namespace ShieldGeneratorCustomizer
 
         public static Font GetValheimFont()
         {
-            Font[] fonts = UnityEngine.Object.FindObjectsByType<Font>(FindObjectsSortMode.None);
+            Font[] fonts = Resources.FindObjectsOfTypeAll<Font>();
             foreach (var f in fonts)
             {
                 // Prefers a loaded font whose name contains "Averia" and falls back to the

@@ -38,8 +38,11 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target) { }
 
-        /// <summary>The live objects of type T, in creation order.</summary>
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Live.OfType<T>().ToArray();
+        /// <summary>The live scene objects (game objects and components) of type T, in creation order; assets such as fonts are not searched.</summary>
+        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object =>
+            Live.OfType<T>().Where(o => o is GameObject || o is Component).ToArray();
+
+        internal static T[] AllLoaded<T>() where T : Object => Live.OfType<T>().ToArray();
 
         internal bool IsLive => !_destroyed;
     }
@@ -163,6 +166,9 @@ namespace UnityEngine
 
     public static class Resources
     {
+        /// <summary>Every loaded object of type T, assets included.</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.AllLoaded<T>();
+
         public static T GetBuiltinResource<T>(string path) where T : Object, new() =>
             new T { name = System.IO.Path.GetFileNameWithoutExtension(path) };
     }

@@ -37,7 +37,7 @@ public class PluginTests : IDisposable
         ShieldConfigMenu.CloseMenu();
         ZInput.Held.Clear();
         Frames(1); // a frame with no key held ends any hold
-        foreach (Object obj in Panel<Object>()) Object.Destroy(obj);
+        foreach (Object obj in Resources.FindObjectsOfTypeAll<Object>()) Object.Destroy(obj);
     }
 
     static ShieldGenerator NewGenerator(string name)
