@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        private static readonly List<Object> Live = new List<Object>();
+        internal static readonly List<Object> Live = new List<Object>();
         private bool _destroyed;
 
         public string name { get; set; } = "";
@@ -41,8 +41,6 @@ namespace UnityEngine
         /// <summary>The live scene objects (game objects and components) of type T, in creation order; assets such as fonts are not searched.</summary>
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object =>
             Live.OfType<T>().Where(o => o is GameObject || o is Component).ToArray();
-
-        internal static T[] AllLoaded<T>() where T : Object => Live.OfType<T>().ToArray();
 
         internal bool IsLive => !_destroyed;
     }
@@ -167,7 +165,7 @@ namespace UnityEngine
     public static class Resources
     {
         /// <summary>Every loaded object of type T, assets included.</summary>
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.AllLoaded<T>();
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Live.OfType<T>().ToArray();
 
         public static T GetBuiltinResource<T>(string path) where T : Object, new() =>
             new T { name = System.IO.Path.GetFileNameWithoutExtension(path) };
