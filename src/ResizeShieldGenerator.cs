@@ -414,7 +414,7 @@ namespace ShieldGeneratorCustomizer
         private const float HOLD_REQUIRED_TIME = 0.6f;
         private static bool _holdExecuted = false;
 
-        // 1. BLOCK CAMERA LOOK & MOUSE CAPTURE WHILE MENU IS OPEN
+        // BLOCK CAMERA LOOK & MOUSE CAPTURE WHILE MENU IS OPEN
         [HarmonyPatch(typeof(GameCamera), "UpdateMouseCapture")]
         public static class GameCamera_UpdateMouseCapture_Patch
         {
@@ -432,7 +432,7 @@ namespace ShieldGeneratorCustomizer
             }
         }
 
-        // 2. BLOCK PLAYER ACTIONS (attacking, using) WHILE MENU IS OPEN
+        // BLOCK PLAYER ACTIONS (attacking, using) WHILE MENU IS OPEN
         [HarmonyPatch(typeof(Player), "TakeInput")]
         public static class Player_TakeInput_Patch
         {
@@ -446,7 +446,7 @@ namespace ShieldGeneratorCustomizer
             }
         }
 
-        // 3. APPLY SAVED ZDO RADIUS SETTINGS DURING RUNTIME UPDATE LOOP
+        // APPLY SAVED ZDO RADIUS SETTINGS DURING RUNTIME UPDATE LOOP
         [HarmonyPatch(typeof(ShieldGenerator), "UpdateShield")]
         public static class ShieldGenerator_UpdateShield_Patch
         {
@@ -469,7 +469,7 @@ namespace ShieldGeneratorCustomizer
             }
         }
 
-        // 4. DISPLAY CONFIGURATION HOVER TEXT OVERRIDE
+        // DISPLAY CONFIGURATION HOVER TEXT OVERRIDE
         [HarmonyPatch(typeof(ShieldGenerator), "GetHoverText")]
         public static class ShieldGenerator_GetHoverText_Patch
         {
@@ -483,7 +483,7 @@ namespace ShieldGeneratorCustomizer
             }
         }
 
-        // 5. HOLD-TO-OPEN INPUT CHECKING UPDATE LOOP
+        // HOLD-TO-OPEN INPUT CHECKING UPDATE LOOP
         [HarmonyPatch(typeof(Player), "Update")]
         public static class Player_HoldE_Patch
         {
@@ -534,7 +534,7 @@ namespace ShieldGeneratorCustomizer
             }
         }
 
-        // 6. RAISE DOME DRAW DISTANCE TO AT LEAST 500
+        // RAISE DOME DRAW DISTANCE TO AT LEAST 500
         [HarmonyPatch(typeof(ShieldDomeImageEffect), "Awake")]
         public static class ShieldDomeImageEffect_Awake_Patch
         {
