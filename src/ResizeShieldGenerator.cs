@@ -88,7 +88,7 @@ namespace ShieldGeneratorCustomizer
             // A high sorting order keeps this overlay drawn above the game's own UI canvases.
             cnv.sortingOrder = 10000;
 
-            var scaler = _settingsCanvas.AddComponent<CanvasScaler>();
+            _settingsCanvas.AddComponent<CanvasScaler>();
             _settingsCanvas.AddComponent<GraphicRaycaster>();
 
             // Dark slate glowing background panel
@@ -128,7 +128,7 @@ namespace ShieldGeneratorCustomizer
             // Bottom close button
             GameObject closeBtn = MakeRect("CloseBtn", bg.transform, new Color(0.75f, 0.2f, 0.2f, 1f));
             SetRect(closeBtn, new Vector2(0.5f, 0f), new Vector2(0.5f, 0f), new Vector2(240f, 38f), new Vector2(0f, 28f));
-            Text closeTxt = MakeText("CloseTxt", closeBtn.transform, "SAVE & CLOSE", 15, Color.white, FontStyle.Bold);
+            MakeText("CloseTxt", closeBtn.transform, "SAVE & CLOSE", 15, Color.white, FontStyle.Bold);
             
             Button btn = closeBtn.AddComponent<Button>();
             // Only this button saves. Closing with Escape discards the edits.
@@ -397,8 +397,7 @@ namespace ShieldGeneratorCustomizer
 
         public static Font GetValheimFont()
         {
-            Font[] fonts = Resources.FindObjectsOfTypeAll<Font>();
-            foreach (var f in fonts)
+            foreach (var f in Resources.FindObjectsOfTypeAll<Font>())
             {
                 // Prefers a loaded font whose name contains "Averia" and falls back to the
                 // built-in Arial when none is found.
@@ -461,11 +460,8 @@ namespace ShieldGeneratorCustomizer
                 ZNetView nview = __instance.GetComponent<ZNetView>();
                 if (nview == null || !nview.IsValid()) return;
 
-                float savedMin = nview.GetZDO().GetFloat(Plugin.ZDO_KEY_MIN_RADIUS, Plugin.DEFAULT_MIN_RADIUS);
-                float savedMax = nview.GetZDO().GetFloat(Plugin.ZDO_KEY_MAX_RADIUS, Plugin.DEFAULT_MAX_RADIUS);
-
-                __instance.m_minShieldRadius = savedMin;
-                __instance.m_maxShieldRadius = savedMax;
+                __instance.m_minShieldRadius = nview.GetZDO().GetFloat(Plugin.ZDO_KEY_MIN_RADIUS, Plugin.DEFAULT_MIN_RADIUS);
+                __instance.m_maxShieldRadius = nview.GetZDO().GetFloat(Plugin.ZDO_KEY_MAX_RADIUS, Plugin.DEFAULT_MAX_RADIUS);
             }
         }
 
@@ -478,8 +474,7 @@ namespace ShieldGeneratorCustomizer
                 if (__instance == null) return;
 
                 // $KEY_Use is replaced by Localize with the player's bound key.
-                string holdText = Localization.instance.Localize("\n[<color=yellow><b>Hold $KEY_Use</b></color>] Configure Radius");
-                __result += holdText;
+                __result += Localization.instance.Localize("\n[<color=yellow><b>Hold $KEY_Use</b></color>] Configure Radius");
             }
         }
 
