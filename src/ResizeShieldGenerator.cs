@@ -497,9 +497,9 @@ namespace ShieldGeneratorCustomizer
                     return;
                 }
 
-                bool isHoldingE = ZInput.GetButton("Use") || ZInput.GetButton("JoyUse");
+                bool isHoldingUse = ZInput.GetButton("Use") || ZInput.GetButton("JoyUse");
 
-                if (!isHoldingE)
+                if (!isHoldingUse)
                 {
                     _holdTimer = 0f;
                     _holdExecuted = false;
